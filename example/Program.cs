@@ -35,8 +35,9 @@ public static class Program
         GameObject chest = new GameObject("piece_chest_blackmetal(Clone)");
         chest.transform.position = new Vector3(3f, 50f, 4f);
         chest.AddComponent<ZNetView>();
-        chest.AddComponent<Container>().GetInventory().AddItem("Coins", 250);
-        chest.GetComponent<Container>().GetInventory().AddItem("TrophySeekerQueen", 1);
+        Inventory loot = chest.AddComponent<Container>().GetInventory();
+        loot.AddItem("Coins", 250);
+        loot.AddItem("TrophySeekerQueen", 1);
         Character queen = new GameObject("SeekerQueen(Clone)").AddComponent<Character>();
         Console.WriteLine("BossLootChests skips the chest for SeekerQueen: " + BountyTargets.SkipChestCapture(queen));
 

@@ -51,11 +51,12 @@ namespace BepInEx.Configuration
 
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description)
         {
+            string id = section + "." + key;
             object entry;
-            if (!entries.TryGetValue(section + "." + key, out entry))
+            if (!entries.TryGetValue(id, out entry))
             {
                 entry = new ConfigEntry<T> { Value = defaultValue };
-                entries[section + "." + key] = entry;
+                entries[id] = entry;
             }
             return (ConfigEntry<T>)entry;
         }
