@@ -97,7 +97,7 @@ namespace BogusFreeBossSummons
                 if (float.TryParse(args[i], out v)) radius = v;
             }
             Vector3 me = p.transform.position;
-            int found = 0, fixedCount = 0;
+            int found = 0, droppedStacks = 0;
             foreach (Container co in UnityEngine.Object.FindObjectsByType<Container>(FindObjectsSortMode.None))
             {
                 Vector3 cp = co.transform.position;
@@ -128,17 +128,17 @@ namespace BogusFreeBossSummons
                     foreach (ItemDrop.ItemData it in items)
                     {
                         // Each stack is dropped 1 m up and 1 m ahead of the player, then removed.
-                        // fixedCount counts stacks, not single items.
+                        // droppedStacks counts stacks, not single items.
                         ItemDrop.DropItem(it, it.m_stack, me + Vector3.up + p.transform.forward, Quaternion.identity);
                         inv.RemoveItem(it);
-                        fixedCount++;
+                        droppedStacks++;
                     }
                 }
             }
             if (found == 0)
                 args.Context.AddString("No containers with items within " + radius + " m.");
             else if (pull)
-                args.Context.AddString("Dropped " + fixedCount + " stacks from boss loot chests at your feet.");
+                args.Context.AddString("Dropped " + droppedStacks + " stacks from boss loot chests at your feet.");
             else
                 args.Context.AddString("Run 'bogus_pullloot pull' (optionally with a radius, e.g. 'bogus_pullloot 500 pull') to drop boss loot chest contents at your feet.");
         }
