@@ -40,11 +40,10 @@ namespace BogusFreeBossSummons
             SummonXPFactor = Config.Bind("SummonXP", "XPFactor", 1f,
                 "Blood Magic XP per summon hit, relative to the XP a player weapon hit gives. 1 = same as your own hit, 0.5 = half.");
 
-            var h = new Harmony("bogus.freebosssummons");
-            h.PatchAll();
             // Kept so Start can add the optional BossLootChests patch to the same Harmony
             // instance.
-            _harmony = h;
+            _harmony = new Harmony("bogus.freebosssummons");
+            _harmony.PatchAll();
 
             new Terminal.ConsoleCommand("bogus_pullloot",
                 "[radius] [pull] Lists containers with items nearby (any height). 'pull' drops boss loot chest contents at your feet.",
@@ -57,7 +56,6 @@ namespace BogusFreeBossSummons
         {
             // If BossLootChests is installed, let the configured bosses drop their loot normally
             // instead of having it captured into a chest.
-            var h = _harmony;
             try
             {
                 // The add-on type is looked up by name. When the add-on is absent, bt is null and
@@ -66,7 +64,7 @@ namespace BogusFreeBossSummons
                 var m = bt == null ? null : AccessTools.Method(bt, "SkipChestCapture");
                 if (m != null)
                 {
-                    h.Patch(m, postfix: new HarmonyMethod(typeof(Plugin), "SkipChestPostfix"));
+                    _harmony.Patch(m, postfix: new HarmonyMethod(typeof(Plugin), "SkipChestPostfix"));
                     Log.LogInfo("BossLootChests hooked. No loot chest for: " + NoLootChestBosses.Value);
                 }
                 else
