@@ -168,16 +168,16 @@ namespace BogusFreeBossSummons
 
         internal static bool IsFree(OfferingBowl bowl)
         {
-            string b = bowl.m_bossPrefab ? Clean(bowl.m_bossPrefab.name) : "";
-            string o = bowl.m_bossItem ? Clean(bowl.m_bossItem.name) : "";
-            string key = b + "|" + o;
+            string boss = bowl.m_bossPrefab ? Clean(bowl.m_bossPrefab.name) : "";
+            string offering = bowl.m_bossItem ? Clean(bowl.m_bossItem.name) : "";
+            string key = boss + "|" + offering;
             // An altar with no boss prefab is never free.
-            bool free = b != "" && InList(FreeBosses.Value, b);
+            bool free = boss != "" && InList(FreeBosses.Value, boss);
             // Keyed by boss and offering, so each altar type is logged once per session; the set
             // is never cleared.
             if (logged.Add(key))
             {
-                Log.LogInfo("Altar boss=" + b + " offering=" + o + "x" + bowl.m_bossItems
+                Log.LogInfo("Altar boss=" + boss + " offering=" + offering + "x" + bowl.m_bossItems
                     + " itemStands=" + bowl.m_useItemStands + " free=" + free);
             }
             return free;
